@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
-using InstallerCustomAction;
 using Xunit;
 
 namespace InstallerCustomAction.Tests
