@@ -28,8 +28,10 @@ namespace InstallerCustomAction
                 return string.Empty;
             }
             // Path.GetTempFileName creates an empty temp file on disk and throws if the temp
-            // folder is full; only its name is kept here as a unique suffix.
-            var tempFileName = Path.GetFileNameWithoutExtension(Path.GetTempFileName().Replace("tmp", ""));
+            // folder is full; only its name is kept here as a unique suffix, and the file is deleted.
+            var tempFile = Path.GetTempFileName();
+            File.Delete(tempFile);
+            var tempFileName = Path.GetFileNameWithoutExtension(tempFile.Replace("tmp", ""));
             var logFileName = Path.Combine(logPathName,
                 "InstallerCustomAction_" + DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + tempFileName + ".log");
             // Refuses to reuse an existing name so the ACL from CreateLogFileWithACL is always the
