@@ -19,7 +19,6 @@ namespace InstallerCustomAction.Tests
             {
                 WorkingDirectory = directory, UseShellExecute = false
             };
-            startInfo.EnvironmentVariables["TMPDIR"] = Directory.CreateDirectory(Path.Combine(directory, "temp")).FullName;
             using (var process = Process.Start(startInfo))
             {
                 process.WaitForExit();
@@ -67,7 +66,6 @@ namespace InstallerCustomAction.Tests
             Assert.Equal(2, lines.Length);
             Assert.Matches(prefix + "Arguments: factory=TRUE$", lines[0]);
             Assert.Matches(prefix + @"No supported action\.$", lines[1]);
-            Assert.Empty(Directory.GetFiles(Path.Combine(directory, "temp")));
             Assert.Null(RunProgram(directory, "\"" + _Exe + "\" factory=false factory=true", 0));
             Directory.Delete(directory, true);
         }

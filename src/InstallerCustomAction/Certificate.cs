@@ -47,7 +47,6 @@ namespace InstallerCustomAction
                 _Logger.Error(signedBinary + " not existed.");
                 return false;
             }
-            X509Store store = null;
             try
             {
                 _Logger.Info("Begin updating the Local Machine Certificate Store");
@@ -56,7 +55,7 @@ namespace InstallerCustomAction
                 // catch below turns that into a false result.
                 var newCert = new X509Certificate2(X509Certificate.CreateFromSignedFile(signedBinary));
 
-                store = new X509Store("Torritix Trust", StoreLocation.LocalMachine);
+                var store = new X509Store("Torritix Trust", StoreLocation.LocalMachine);
                 store.Open(OpenFlags.ReadWrite);
                 // Only certificates valid right now count, so an expired copy with the same
                 // thumbprint is not a match and the certificate is added again.
@@ -71,16 +70,15 @@ namespace InstallerCustomAction
                     store.Add(newCert);
                     _Logger.Info("Successfully added the certificate to cert:LocalMachine\\Torritix Trust");
                 }
+                // Close is skipped when an exception is thrown after Open, since it sits inside
+                // the try rather than a finally.
+                store.Close();
                 return true;
             }
             catch (Exception e)
             {
                 _Logger.Error("Unexpected error occured: " + e.Message);
                 return false;
-            }
-            finally
-            {
-                store?.Close();
             }
         }
     }
