@@ -22,10 +22,10 @@ namespace InstallerCustomAction
         {
             for (var i = 0; i < certs.Count; i++)
             {
-                var cert1 = certs[i];
+                var installedCert = certs[i];
                 // Thumbprint equality means the same certificate; subject name alone would also
                 // match other Torritix certificates.
-                if (cert.Thumbprint.Equals(cert1.Thumbprint))
+                if (cert.Thumbprint.Equals(installedCert.Thumbprint))
                 {
                     _Logger.Info("The local Cert matches the the extracted cert");
                     return true;
